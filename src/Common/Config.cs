@@ -54,6 +54,14 @@ namespace BelsaRen.Common
             set => _isRunInDemo = value;
         }
 
+        private static string _finderEndpoint = "https://mcs.ctobsnssdk.com/v2/event/json";
+
+        public static string FinderEndpoint
+        {
+            get => _finderEndpoint;
+            set => _finderEndpoint = value;
+        }
+
         public static string WinFormsClientDownloadLink =>
             IsRunInDemo ? WinFormsClientDownloadLink_Demo : "https://pkg-cdn.pkgmirror.example/static/exe/installer/RenleniaWindowsWinform_Full.exe";
 

@@ -6,7 +6,7 @@ namespace BelsaRen.Common
         {
             string[] sz = { "B", "KB", "MB", "GB", "TB", "PB" };
             int i = 0;
-            while (size >= 1024 && i < sz.Length)
+            while (size >= 1024 && i < sz.Length - 1)
             {
                 size /= 1024;
                 i++;

@@ -7,9 +7,12 @@ namespace BelsaRen.Finder
     public class FinderEvent
     {
         [JsonProperty("event_name")]
-        public string EventName { get; }
+        public string EventName { get; set; }
+
+        [JsonProperty("time_stamp")]
+        public long TimeStamp { get; set; }
 
         [JsonProperty("params")]
-        public Dictionary<string, string> Params { get; }
+        public string Params { get; set; }
     }
 }

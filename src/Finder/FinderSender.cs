@@ -14,7 +14,6 @@ namespace BelsaRen.Finder
 {
     public static class FinderSender
     {
-        private const string FINDER_ENDPOINT = "https://mcs.ctobsnssdk.com/v2/event/json";
         private const string HTTP_METHOD = "POST";
         private const string CONTENT_TYPE = "application/json";
         private const string HEADER_NAME = "X-MCS-AppKey";
@@ -60,7 +59,7 @@ namespace BelsaRen.Finder
         {
             shouldInterrupt = false;
 
-            HttpWebRequest request = WebRequest.Create(FINDER_ENDPOINT) as HttpWebRequest;
+            HttpWebRequest request = WebRequest.Create(Config.FinderEndpoint) as HttpWebRequest;
             if (request == null)
             {
                 throw new InvalidOperationException("WebRequest is not an HttpWebRequest.");

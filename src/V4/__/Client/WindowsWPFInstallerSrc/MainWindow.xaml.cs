@@ -140,7 +140,7 @@ namespace BelsaRen
 			InstallProgress.Value = InstallProgress.Minimum;
 			InstallProgress.Foreground = Application.Current.Resources["GreenNutColor"] as Brush;
 
-			string downloadLink = isFirstAttempt ? actualDownloadLink : actualDownloadLink.Replace("wpf", "winform");
+			string downloadLink = isFirstAttempt ? actualDownloadLink : actualDownloadLink.Replace("WPF", "Winform");
             Log.Info("client download link: " + downloadLink);
 			downloadRenleniaFile(new Uri(downloadLink), clientSetupFile);
             bool webView2Available = WebView2Utils.IsWebView2Available();
@@ -593,7 +593,7 @@ namespace BelsaRen
 				if (logFileInfo.Length <= Config.LogFileUploadSizeLimit)
 				{
 					var client = new RavenClient(
-						"xxxx",
+						Config.SentryDsn,
 						null, null, null);
 					var fileContent = File.ReadAllText(logFile, System.Text.Encoding.UTF8);
 					var result = client.Capture(new SentryEvent(fileContent));

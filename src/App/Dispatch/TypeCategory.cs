@@ -1,0 +1,6 @@
+namespace App.Dispatch
+{
+	internal enum TypeCategory
+	{
+	}
+}

@@ -1,0 +1,9 @@
+namespace BelsaRen.Common
+{
+    public enum ActionType
+    {
+        Launch,
+        RetryDownload,
+        PackLogs
+    }
+}

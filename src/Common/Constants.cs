@@ -1,0 +1,7 @@
+namespace BelsaRen.Common
+{
+    public static class Constants
+    {
+        public const string Platform = "windows";
+    }
+}

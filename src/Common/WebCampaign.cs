@@ -1,0 +1,7 @@
+namespace BelsaRen.Common
+{
+    public class WebCampaign
+    {
+        public string ID { get; set; }
+    }
+}
