@@ -1,6 +1,7 @@
 using BelsaRen.Common;
 using BelsaRen.Utils;
 using Newtonsoft.Json.Linq;
+using System.Diagnostics;
 using Xunit;
 
 namespace BelsaRen.Tests
@@ -46,6 +47,18 @@ namespace BelsaRen.Tests
                 FinderUtils.SendDownloadFailedEventAsync("first");
                 Assert.Contains("first", server.Next().Body);
                 Assert.Contains("first", server.Next().Body);
+            }
+            using (var server = new TestServer(429))
+            {
+                Config.FinderEndpoint = server.Url;
+                FinderUtils.SendDownloadFailedEventAsync("rejected");
+                var watch = Stopwatch.StartNew();
+                for (var sent = 0; sent < 4; sent++)
+                {
+                    Assert.NotNull(server.Next());
+                }
+                Assert.True(watch.ElapsedMilliseconds >= 2500, "resent without delay");
+                Assert.Null(server.Next(2000));
             }
             using (var server = new TestServer(400))
             {

@@ -20,6 +20,8 @@ namespace BelsaRen.Finder
         private const string HEADER_VALUE = "YOUR_APP_KEY";
         private const string SM_BIOS_QUERY = "Win32_ComputerSystemProduct";
         private const string SM_BIOS_PROPERTY = "UUID";
+        private const int MAX_RESEND_COUNT = 3;
+        private const int RESEND_DELAY_MILLISECONDS = 1000;
         private static readonly ILog LOG = LogManager.GetLogger(typeof(FinderSender));
 
         private static string _cachedSmBiosUuid = string.Empty;
@@ -27,9 +29,9 @@ namespace BelsaRen.Finder
 
         private static FinderHeader _header;
 
-        public static void SendEventAsync(FinderEvent finderEvent)
+        public static void SendEventAsync(FinderEvent finderEvent, int resendCount = 0)
         {
-            Task.Run(() =>
+            Task.Run(async () =>
             {
                 try
                 {
@@ -42,9 +44,10 @@ namespace BelsaRen.Finder
                     var success = SendFinderMessage(finderMessage, out var shouldInterrupt);
                     if (!success)
                     {
-                        if (shouldInterrupt)
+                        if (shouldInterrupt && resendCount < MAX_RESEND_COUNT)
                         {
-                            SendEventAsync(finderEvent);
+                            await Task.Delay(RESEND_DELAY_MILLISECONDS);
+                            SendEventAsync(finderEvent, resendCount + 1);
                         }
                     }
                 }
