@@ -83,8 +83,8 @@ namespace BelsaRen
 		{
 			Loaded -= new RoutedEventHandler(MainWindow_Loaded);
 			WindowsEx.SetCaption(this, RootGrid);
-			Title = LocalizedStrings.LocalizedText01;
-			StatusText.Text = LocalizedStrings.LocalizedText02;
+			Title = LocalizedStrings.WindowTitle;
+			StatusText.Text = LocalizedStrings.InitialStatus;
 			mIsDownloadingClient = false;
 			clientSetupFile = Path.Combine(
 				Path.GetTempPath(), Path.GetRandomFileName() + ".exe"
@@ -317,13 +317,13 @@ namespace BelsaRen
 					}
 				}
 
-				showErrorStatus(string.Format(LocalizedStrings.LocalizedText08, LocalizedStrings.LocalizedText10));
+				showErrorStatus(string.Format(LocalizedStrings.DownloadFailedFormat, LocalizedStrings.DownloadFailedDetail));
 				ActionButton.Visibility = Visibility.Visible;
-				ActionButton.Content = LocalizedStrings.LocalizedText16;
+				ActionButton.Content = LocalizedStrings.RetryButtonText;
 				ActionButton.Tag = ActionType.RetryDownload;
 				return;
 			}
-			updateStatus(LocalizedStrings.LocalizedText05);
+			updateStatus(LocalizedStrings.VerifyingStatus);
 			if (bwVerifySignature != null)
 			{
 				if (bwVerifySignature.IsBusy != true)
@@ -354,7 +354,7 @@ namespace BelsaRen
 
 			string downloadSpeedString = downloadSpeed.ToShortFormatSize();
 			updateStatus(string.Format(
-				LocalizedStrings.LocalizedText03,
+				LocalizedStrings.DownloadProgressFormat,
 				e.ProgressPercentage, downloadSpeedString));
 		}
 
@@ -363,7 +363,7 @@ namespace BelsaRen
 			if (e.Error != null)
 			{
 				showErrorStatus(string.Format(
-					LocalizedStrings.LocalizedText14));
+					LocalizedStrings.SignatureCheckErrorStatus));
 				Log.Warn("Verify signature failed", e.Error);
 				mInstallAndDownloadWatch.Stop();
 				FinderUtils.SendInstallFailEventAsync(mInstallAndDownloadWatch.Elapsed.TotalSeconds, 0, "客户端校验失败");
@@ -383,14 +383,14 @@ namespace BelsaRen
 			else
 			{
 				showErrorStatus(string.Format(
-					LocalizedStrings.LocalizedText13));
+					LocalizedStrings.SignatureInvalidStatus));
 				Log.Warn("Renlenia Signature verification failed.");
 				mInstallAndDownloadWatch.Stop();
 				FinderUtils.SendInstallFailEventAsync(mInstallAndDownloadWatch.Elapsed.TotalSeconds, 0, "Renlenia Signature verification failed.");
 				var action = this.Dispatcher.BeginInvoke((MethodInvoker)delegate ()
 				{
 					ActionButton.Visibility = Visibility.Visible;
-					ActionButton.Content = LocalizedStrings.LocalizedText16;
+					ActionButton.Content = LocalizedStrings.RetryButtonText;
 					ActionButton.Tag = ActionType.RetryDownload;
 				});
 				return;
@@ -437,7 +437,7 @@ namespace BelsaRen
 			Log.Info("start install: " + exeName);
 			try
 			{
-				updateStatus(LocalizedStrings.LocalizedText04);
+				updateStatus(LocalizedStrings.InstallingStatus);
 				mInstallAndDownloadWatch.Stop();
 				mInstallOnlyWatch.Start();
 
@@ -485,16 +485,16 @@ namespace BelsaRen
 						switch (exitCode)
 						{
 							case 1603:
-								extra = LocalizedStrings.LocalizedText24;
+								extra = LocalizedStrings.FatalInstallErrorMessage;
 								break;
 							case 1618:
-								extra = LocalizedStrings.LocalizedText25;
+								extra = LocalizedStrings.AnotherInstallInProgressMessage;
 								break;
 							case 1625:
-								extra = LocalizedStrings.LocalizedText26;
+								extra = LocalizedStrings.InstallForbiddenByPolicyMessage;
 								break;
 							case 3010:
-								extra = LocalizedStrings.LocalizedText27;
+								extra = LocalizedStrings.RestartRequiredMessage;
 								break;
 							default:
 								extra = String.Empty;
@@ -520,7 +520,7 @@ namespace BelsaRen
 							MessageBoxEx.Alert(
 								this,
 								message,
-								LocalizedStrings.LocalizedText01,
+								LocalizedStrings.WindowTitle,
 								MessageBoxImage.Hand,
 								true
 							);
@@ -549,7 +549,7 @@ namespace BelsaRen
 					mInstallOnlyWatch.Elapsed.TotalSeconds,
 					e.Message
 				);
-				showErrorStatus(string.Format(LocalizedStrings.LocalizedText07, LocalizedStrings.LocalizedText09));
+				showErrorStatus(string.Format(LocalizedStrings.InstallFailedFormat, LocalizedStrings.InstallFailedDetail));
 				uploadLogFile(Config.InstallErrorLogFile);
 			}
 		}
@@ -637,9 +637,9 @@ namespace BelsaRen
 					RestoreDirectory = true,
 					Filter = "ZIP 压缩文件|*.7z",
 					FilterIndex = 1,
-					Title = LocalizedStrings.LocalizedText18,
+					Title = LocalizedStrings.PackLogsDialogTitle,
 					FileName = string.Format(
-						LocalizedStrings.LocalizedText19,
+						LocalizedStrings.PackLogsFileNameFormat,
 						DateTime.Now.ToString("yyyy-MM-dd-HH:mm:ss"))
 				};
 
@@ -718,7 +718,7 @@ namespace BelsaRen
 					if (Directory.Exists(Config.LogsDir))
 					{
 						ActionButton.Visibility = Visibility.Visible;
-						ActionButton.Content = LocalizedStrings.LocalizedText17;
+						ActionButton.Content = LocalizedStrings.PackLogsButtonText;
 						ActionButton.Tag = ActionType.PackLogs;
 					}
 				});
@@ -742,8 +742,8 @@ namespace BelsaRen
 				{
 					InstallProgress.IsIndeterminate = false;
 					InstallProgress.Value = InstallProgress.Maximum;
-					updateStatus(LocalizedStrings.LocalizedText06);
-					ActionButton.Content = LocalizedStrings.LocalizedText15;
+					updateStatus(LocalizedStrings.InstallCompletedStatus);
+					ActionButton.Content = LocalizedStrings.LaunchButtonText;
 					ActionButton.Tag = ActionType.Launch;
 					ActionButton.Visibility = Visibility.Visible;
 				});
@@ -756,8 +756,8 @@ namespace BelsaRen
 			if (mIsDownloadingClient)
 			{
 				if (MessageBoxEx.Confirm(this,
-					LocalizedStrings.LocalizedText12,
-					LocalizedStrings.LocalizedText11,
+					LocalizedStrings.CancelDownloadQuestion,
+					LocalizedStrings.CancelDownloadCaption,
 					MessageBoxImage.Warning,
 					true) == MessageBoxResult.Yes)
 				{
