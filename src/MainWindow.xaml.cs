@@ -14,7 +14,6 @@ using log4net;
 using BelsaRen.Utils;
 using SharpRaven;
 using Downloader;
-using System.Threading.Tasks;
 using System.Net;
 using System.Reflection;
 using SharpRaven.Data;
@@ -137,7 +136,7 @@ namespace BelsaRen
 			webView2Dir = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), "Renlenia", "WebView2");
 			if (!Directory.Exists(webView2Dir)) 
             {
-				DirectoryInfo di = Directory.CreateDirectory(webView2Dir);
+				Directory.CreateDirectory(webView2Dir);
 			}
 
 			webView2TempFileName = Path.Combine(
@@ -188,7 +187,7 @@ namespace BelsaRen
 			webView2Downloader.DownloadFileCompleted +=
 				new EventHandler<AsyncCompletedEventArgs>(DownloadWebView2FileCompleted);
 
-			Task downloadTask = webView2Downloader.DownloadFileTaskAsync(actualWebView2Link, webView2TempFileName);
+			webView2Downloader.DownloadFileTaskAsync(actualWebView2Link, webView2TempFileName);
 		}
 
 		private void downloadRenleniaFile(Uri downloadLink, string fileName)
@@ -263,7 +262,7 @@ namespace BelsaRen
 
 			Log.Info(string.Format("Download WebView2 Complete at {0} ms", WebView2WatchDownloadAndInstall.ElapsedMilliseconds));
 
-			bool ensureTaskStart = ThreadPool.QueueUserWorkItem(
+			ThreadPool.QueueUserWorkItem(
 				ExtractWebView2InstallerAndOutputToTempDir);
 		}
 
@@ -335,8 +334,7 @@ namespace BelsaRen
 		{
 			if (e.Error != null)
 			{
-				showErrorStatus(string.Format(
-					LocalizedStrings.SignatureCheckErrorStatus));
+				showErrorStatus(LocalizedStrings.SignatureCheckErrorStatus);
 				Log.Warn("Verify signature failed", e.Error);
 				mInstallAndDownloadWatch.Stop();
 				FinderUtils.SendInstallFailEventAsync(mInstallAndDownloadWatch.Elapsed.TotalSeconds, 0, "客户端校验失败");
@@ -346,21 +344,20 @@ namespace BelsaRen
 			if (isSigned)
 			{
 				Log.Info("verify signature succ, start install renlenia");
-				var statAction = this.Dispatcher.BeginInvoke((MethodInvoker)delegate ()
+				this.Dispatcher.BeginInvoke((MethodInvoker)delegate ()
 				{
 					InstallProgress.IsIndeterminate = true;
 				});
-				bool installQueued = ThreadPool.QueueUserWorkItem(
+				ThreadPool.QueueUserWorkItem(
 					state => InstallRenleniaClient(clientSetupFile));
 			}
 			else
 			{
-				showErrorStatus(string.Format(
-					LocalizedStrings.SignatureInvalidStatus));
+				showErrorStatus(LocalizedStrings.SignatureInvalidStatus);
 				Log.Warn("Renlenia Signature verification failed.");
 				mInstallAndDownloadWatch.Stop();
 				FinderUtils.SendInstallFailEventAsync(mInstallAndDownloadWatch.Elapsed.TotalSeconds, 0, "Renlenia Signature verification failed.");
-				var action = this.Dispatcher.BeginInvoke((MethodInvoker)delegate ()
+				this.Dispatcher.BeginInvoke((MethodInvoker)delegate ()
 				{
 					ActionButton.Visibility = Visibility.Visible;
 					ActionButton.Content = LocalizedStrings.RetryButtonText;
@@ -394,12 +391,9 @@ namespace BelsaRen
 			{
 				if (sub.Trim().StartsWith("O="))
 				{
-					var orgString = new
-					{
-						orgName = sub.Substring(3).Trim()
-					};
+					var orgName = sub.Substring(3).Trim();
 
-					return Config.DigitalSignatureSigners.Any(o => orgString.orgName.Equals(o));
+					return Config.DigitalSignatureSigners.Any(o => orgName.Equals(o));
 				}
 			}
 			return false;
@@ -439,8 +433,7 @@ namespace BelsaRen
 						if (mInstallWebView2)
 						{
 							// wait InstallWebView2 completed
-							bool ensureWaitTask =
-								mDownloadWebView2FileOkEvent.WaitOne();
+							mDownloadWebView2FileOkEvent.WaitOne();
 						}
 
 						HttpListenerUtils.AddUrlAclForWin7();
@@ -514,8 +507,7 @@ namespace BelsaRen
 				mInstallOnlyWatch.Stop();
 				if (mInstallWebView2)
 				{
-					bool ensureWaitTask =
-						mDownloadWebView2FileOkEvent.WaitOne();
+					mDownloadWebView2FileOkEvent.WaitOne();
 				}
 				FinderUtils.SendInstallFailEventAsync(
 					Math.Max(mInstallAndDownloadWatch.Elapsed.TotalSeconds, WebView2WatchDownloadAndInstall.Elapsed.TotalSeconds),
@@ -553,7 +545,7 @@ namespace BelsaRen
 			{
 				mIsDownloadingWebView2Installer = false;
 				// download and unzip ok event signal to start install Renlenia Client
-				bool sendSignal = mDownloadWebView2FileOkEvent.Set();
+				mDownloadWebView2FileOkEvent.Set();
 			}
 
 		}
@@ -569,7 +561,7 @@ namespace BelsaRen
 						Config.SentryDsn,
 						null, null, null);
 					var fileContent = File.ReadAllText(logFile, System.Text.Encoding.UTF8);
-					var result = client.Capture(new SentryEvent(fileContent));
+					client.Capture(new SentryEvent(fileContent));
 				}
 			}
 		}
@@ -632,7 +624,7 @@ namespace BelsaRen
 		public static void OpenPathInExplorer(string targetPath)
 		{
 			var arguments = @"/select,""" + targetPath + @"""";
-			var proc = Process.Start(new ProcessStartInfo()
+			Process.Start(new ProcessStartInfo()
 			{
 				Arguments = arguments,
 				FileName = "Explorer.exe",
@@ -663,9 +655,7 @@ namespace BelsaRen
 					throw new FileNotFoundException("可执行文件 Renlenia.exe 未找到！");
 				}
 
-				{
-					var result = Process.Start(exePath).WaitForExit(3000);
-				}
+				Process.Start(exePath).WaitForExit(3000);
 			}
 			catch (Exception ex)
 			{
@@ -679,7 +669,7 @@ namespace BelsaRen
 
 		private void showErrorStatus(string message)
 		{
-			var action = this.Dispatcher.BeginInvoke(
+			this.Dispatcher.BeginInvoke(
 				(MethodInvoker) delegate()
 				{
 					StatusText.Foreground = Application.Current.Resources["GrayNutColor"] as Brush;
@@ -710,7 +700,7 @@ namespace BelsaRen
 
 		private void setCompleteUI()
 		{
-			var action = this.Dispatcher.BeginInvoke(
+			this.Dispatcher.BeginInvoke(
 				(MethodInvoker)delegate ()
 				{
 					InstallProgress.IsIndeterminate = false;
