@@ -150,7 +150,7 @@ namespace BelsaRen.Finder
         {
             try
             {
-                var hostEntry = System.Net.Dns.GetHostEntry(System.Environment.MachineName);
+                var hostEntry = Dns.GetHostEntry(Environment.MachineName);
                 foreach (var ip in hostEntry.AddressList)
                 {
                     if (ip.AddressFamily == AddressFamily.InterNetwork) // IPv4

@@ -50,24 +50,24 @@ namespace BelsaRen.Utils
             FinderSender.SendEventAsync(finderEvent);
         }
 
-        public static void SendInstallFailEventAsync(double downloadSeconds, double installSeconds, string fialInfo)
+        public static void SendInstallFailEventAsync(double downloadSeconds, double installSeconds, string failInfo)
         {
             JObject jObj = new JObject
             {
                 { DownloadTime, JToken.FromObject(Math.Round(downloadSeconds)) },
                 { InstallTime, JToken.FromObject(Math.Round(installSeconds)) },
-                { FailInfo, JToken.FromObject(fialInfo) }
+                { FailInfo, JToken.FromObject(failInfo) }
             };
             var finderEvent = CreateFinderEvent(PcInstallFail, jObj);
 
             FinderSender.SendEventAsync(finderEvent);
         }
 
-        public static void SendDownloadFailedEventAsync(string fialInfo)
+        public static void SendDownloadFailedEventAsync(string failInfo)
         {
             JObject jObj = new JObject
             {
-                { FailInfo, JToken.FromObject(fialInfo) }
+                { FailInfo, JToken.FromObject(failInfo) }
             };
             var finderEvent = CreateFinderEvent(PcDownloadFail, jObj);
 
