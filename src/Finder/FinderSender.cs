@@ -41,10 +41,10 @@ namespace BelsaRen.Finder
                         Header = GetHeader(),
                         Events = new List<FinderEvent>(1) { finderEvent }
                     };
-                    var success = SendFinderMessage(finderMessage, out var shouldInterrupt);
+                    var success = SendFinderMessage(finderMessage, out var shouldResend);
                     if (!success)
                     {
-                        if (shouldInterrupt && resendCount < MAX_RESEND_COUNT)
+                        if (shouldResend && resendCount < MAX_RESEND_COUNT)
                         {
                             await Task.Delay(RESEND_DELAY_MILLISECONDS);
                             SendEventAsync(finderEvent, resendCount + 1);
@@ -58,9 +58,9 @@ namespace BelsaRen.Finder
             });
         }
 
-        private static bool SendFinderMessage(FinderMessage finderMessage, out bool shouldInterrupt)
+        private static bool SendFinderMessage(FinderMessage finderMessage, out bool shouldResend)
         {
-            shouldInterrupt = false;
+            shouldResend = false;
 
             HttpWebRequest request = WebRequest.Create(Config.FinderEndpoint) as HttpWebRequest;
             if (request == null)
@@ -114,7 +114,7 @@ namespace BelsaRen.Finder
                     LOG.Info($"Too many events in one message. Process events one by one. EventsCount: {finderMessage.Events.Count}");
                     return false;
                 case 429:
-                    shouldInterrupt = true;
+                    shouldResend = true;
                     LOG.Info("Request has been rejected due to over frequency.");
                     return false;
                 case 503:
